@@ -1,0 +1,4 @@
+namespace XMLTransferTool {
+	public partial class App : System.Windows.Application {
+	}
+}
