@@ -182,7 +182,7 @@ namespace Siemens.Simit.Logging
     /// </summary>
     /// <param name="message"></param>
     /// <param name="unused"></param>
-    public void Warn(string message, bool unused)
+    public void Warn(string message, bool unused = false)
     {
       DoWrite(message);
     }
@@ -192,7 +192,7 @@ namespace Siemens.Simit.Logging
     /// </summary>
     /// <param name="e"></param>
     /// <param name="unused"></param>
-    public void Warn(Exception e, bool unused)
+    public void Warn(Exception e, bool unused = false)
     {
       DoWrite("" + e);
     }
@@ -203,7 +203,7 @@ namespace Siemens.Simit.Logging
     /// <param name="message"></param>
     /// <param name="par1"></param>
     /// <param name="unused"></param>
-    public void Warn(string message, string par1, bool unused)
+    public void Warn(string message, string par1, bool unused = false)
     {
       string output = string.Format(message, par1);
       DoWrite(output);
