@@ -178,10 +178,9 @@ namespace XMLTransferTool
         this.Visibility = Visibility.Hidden;
         if (option == 7)
         {
-          // In the TIA case, -project: is only counted. The project passed to ExportTia is the
-          // -path: value.
+          // In the TIA case, -project: is the path of the TIA project file, as UsageTia says.
           if (argsCount == 3)
-            Environment.Exit(ExportTia(projectPath, fileName, tiaDllPath));
+            Environment.Exit(ExportTia(projectName, fileName, tiaDllPath));
           else
           {
             UsageTia(args);
