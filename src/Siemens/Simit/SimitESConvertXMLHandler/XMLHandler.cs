@@ -161,13 +161,14 @@ namespace Siemens.Simit.SimitESConvertXMLHandler
                                 {
                                     // When only the VC configuration is wanted, sibling OBJECTs
                                     // are skipped until the VCCONFIGURATION is found. If it is not
-                                    // found, GetAttribute returns null and the loop ends with a
-                                    // null type.
+                                    // found, GetAttribute returns null and no object is read.
                                     while (type != null && !type.ToUpper().Equals("VCCONFIGURATION"))
                                     {
                                         r.ReadToNextSibling("OBJECT");
                                         type = r.GetAttribute("Type");
                                     }
+                                    if (type == null)
+                                        break;
                                 }
                                 // XMLObject reads the element's whole subtree, so afterwards the
                                 // reader is positioned past this object.
