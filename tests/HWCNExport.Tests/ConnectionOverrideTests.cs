@@ -23,18 +23,9 @@ namespace HWCNExport.Tests
             return Enumerable.Range(7, 6).Select(id => Attr(Find(station, id), "LocalAddress")).ToArray();
         }
 
-        static XMLObject Find(XMLObject parent, int id)
+        static XMLObject Find(XMLObject station, int id)
         {
-            foreach (XMLObject child in parent.Objects)
-            {
-                int value;
-                if (child.Type == "HWConnection" && child.GetAttribute("ID", out value) && value == id)
-                    return child;
-                XMLObject found = Find(child, id);
-                if (found != null)
-                    return found;
-            }
-            return null;
+            return TestEnvironment.Find(station, o => o.Type == "HWConnection" && Attr(o, "ID") == id.ToString());
         }
 
         [Fact]

@@ -66,11 +66,14 @@ namespace HWCNExport.Tests
         /// </summary>
         public static XMLObject Find(XMLObject root, string type, string name)
         {
+            return Find(root, o => o.Type == type && Attr(o, "Name") == name);
+        }
+
+        public static XMLObject Find(XMLObject root, Func<XMLObject, bool> match)
+        {
             foreach (XMLObject child in root.Objects)
             {
-                if (child.Type == type && Attr(child, "Name") == name)
-                    return child;
-                XMLObject found = Find(child, type, name);
+                XMLObject found = match(child) ? child : Find(child, match);
                 if (found != null)
                     return found;
             }
