@@ -144,6 +144,16 @@ namespace HWCNExport.Tests
             S7Handler.AbortAction = false;
             Assert.Null(S7Handler.ReadS7ProjectFromES("Plant", "/Projects/Plant"));
             Assert.Single(S7Handler.ReadS7ProjectFromES("Plant", "/Projects/Plant").Objects);
+            // An aborted multiproject export writes no project, and the next read runs.
+            string file = NewFile("aborted.xml");
+            S7Handler.AbortAction = true;
+            S7Handler.DoHiddenAction(2, "Multi", Path.Combine(Data, "Multi"), file);
+            Assert.Empty(new XMLHandler(file).HWConfiguration);
+            Assert.Single(S7Handler.ReadS7ProjectFromES("Plant", "/Projects/Plant").Objects);
+            // So does it after an aborted read of a project that is not found.
+            S7Handler.AbortAction = true;
+            Assert.Null(S7Handler.ReadS7ProjectFromES("Plant", "/Projects/Line2"));
+            Assert.Single(S7Handler.ReadS7ProjectFromES("Plant", "/Projects/Plant").Objects);
         }
 
         [Fact]
@@ -178,6 +188,26 @@ namespace HWCNExport.Tests
             XMLObject project = new XMLHandler(file).HWConfiguration.Single();
             Assert.Equal(new[] { "Plant", "/Projects/Plant" }, project.Attribute.Values.Select(a => a.value));
             Assert.Empty(project.Objects);
+        }
+
+        [Fact]
+        public void ReleaseEndsTheWorkerAndInstanceStartsANewOne()
+        {
+            Ready();
+            Environment.SetEnvironmentVariable("ES_PROJECTS_FILE", null);
+            try
+            {
+                COMAccessHandler handler = COMAccessHandler.Instance;
+                Assert.False(handler.IsStep7Installed);
+                handler.Release();
+                COMAccessHandler next = COMAccessHandler.Instance;
+                next.Release();
+                Assert.NotSame(handler, next);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("ES_PROJECTS_FILE", Path.Combine(Data, "projects.xml"));
+            }
         }
     }
 }

@@ -28,7 +28,8 @@ namespace HWCNExport.Tests
             string file = Export(Line("Motor_On", "I   0.0", "BOOL", "Motor läuft"), "", Line("Short", "I 0.1", "BOOL", "").Substring(1));
             XMLObject signal = ASCHandler.ReadHWSymbolTable(file).Objects.Single();
             Assert.Equal(new[] { "Motor_On", "I0.0", "BOOL", "Motor läuft" }, new[] { "Symbol", "Address", "Datatype", "Comment" }.Select(n => Attr(signal, n)));
-            Assert.Empty(ASCHandler.ReadHWSymbolTable(NewFile("missing.asc")).Objects);
+            // A file that cannot be read is an error, not an empty table.
+            Assert.Throws<FileNotFoundException>(() => ASCHandler.ReadHWSymbolTable(NewFile("missing.asc")));
         }
 
         [Fact]
@@ -37,7 +38,7 @@ namespace HWCNExport.Tests
             string file = Export(Line("Setpoints", "DB  12", "DB  12", ""), Line("Zero", "DB 0", "DB 0", ""), Line("Bit", "DBX 1.0", "BOOL", ""),
                 Line("Setpoints", "DB 13", "DB 13", ""), Line("Word", "MW 10", "WORD", ""), Line("Lower", "db 5", "DB 5", ""));
             Assert.Equal(new[] { "Setpoints=12", "Lower=5" }, ASCHandler.ReadDBDictionary(file).Select(e => e.Key + "=" + e.Value));
-            Assert.Empty(ASCHandler.ReadDBDictionary(NewFile("missing.asc")));
+            Assert.Throws<FileNotFoundException>(() => ASCHandler.ReadDBDictionary(NewFile("missing.asc")));
         }
     }
 }

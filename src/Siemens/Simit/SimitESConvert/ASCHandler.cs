@@ -65,13 +65,12 @@ namespace Siemens.Simit.SimitESConvert
                     catch  { }
                 }
             }
-            catch { }
             finally 
             {
                 try
                 {
                     // sr stays null when opening the file fails; the resulting exception is caught
-                    // and written to the console.
+                    // and written to the console, and the open error goes on to the caller.
                     sr.Close();
                 }
                 catch(Exception e) 
@@ -80,7 +79,7 @@ namespace Siemens.Simit.SimitESConvert
                 }
             }
 
-            // Any read error yields the entries parsed so far, possibly none.
+            // A bad line is skipped; a file that cannot be opened or read throws.
             return symboltable;
         }
 
@@ -148,7 +147,6 @@ namespace Siemens.Simit.SimitESConvert
                     }
                 }
             }
-            catch { }
             finally
             {
                 try

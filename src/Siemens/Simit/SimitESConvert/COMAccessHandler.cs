@@ -260,10 +260,9 @@ namespace Siemens.Simit.SimitESConvert
                 // WaitAny would return the same request again at once.
                 trigger[signal].Reset();
                 notify.Reset();
-                // When the COM object could not be created, no request is served, not even the end
-                // request. notify is still set below so that callers never block, and the thread
-                // keeps running.
-                if (isStep7Installed)
+                // When the COM object could not be created, only the end request is served.
+                // notify is still set below so that callers never block.
+                if (isStep7Installed || signal == 2)
                 {
                     switch (signal)
                     {
@@ -275,11 +274,12 @@ namespace Siemens.Simit.SimitESConvert
                             break;
                         case 2:
                             Log.Basic.Verb("LoopEnded!", false);
+                            // Cleared before notify is set, so that an Instance call after Release
+                            // returns starts a new worker thread.
+                            instance = null;
                             // notify is set before returning because the loop's own notify.Set is
                             // skipped by the return.
                             notify.Set();
-                            // Cleared so that the next Instance call starts a new worker thread.
-                            instance = null;
                             return;
                     }
                 }
@@ -380,6 +380,7 @@ namespace Siemens.Simit.SimitESConvert
             if (s7pr == null)
             {
                 Log.Basic.Warn("ReadS7StationFromES(Loop) ({0} not found.)", s7ProjectName, false);
+                abort = false;
                 return;
             }
             else
@@ -1760,9 +1761,10 @@ namespace Siemens.Simit.SimitESConvert
                 {
                     return inputString;
                 }
+                XmlTextReader r = null;
                 try
                 {
-                    XmlTextReader r = new XmlTextReader(gsdml);
+                    r = new XmlTextReader(gsdml);
                     // External entities and DTDs are not resolved, so reading the file needs no
                     // network or other files.
                     r.XmlResolver = null;
@@ -1797,6 +1799,11 @@ namespace Siemens.Simit.SimitESConvert
                 {
                     Log.Basic.Warn("Error reading {0} from File {1}.", gsdmlID, gsdml, false);
                     Log.Basic.Warn(ex, false);
+                }
+                finally
+                {
+                    if (r != null)
+                        r.Close();
                 }
             }
             return inputString;

@@ -53,7 +53,8 @@ namespace Siemens.Simit.SimitESConvert
                     xmlh.WriteTo("ProjectTransfer");
                     break;
                 case 2:
-                    foreach (XMLObject xo in ReadS7MultiProjectFromES(project, path))
+                    // An aborted read gives null, and no project is written.
+                    foreach (XMLObject xo in ReadS7MultiProjectFromES(project, path) ?? new List<XMLObject>())
                         xmlh.Configuration.AddObject(xo);
                     xmlh.WriteTo("MultiProjectTransfer");
                     break;
@@ -126,7 +127,8 @@ namespace Siemens.Simit.SimitESConvert
                 foreach (XMLObject xo in MultiProjectFileHandler.GetProjectsForMultiProject(name, path))
                 {
                     // After an abort the remaining projects are skipped, and the method returns
-                    // null below.
+                    // null below. The COM handler's flag, which no skipped read clears, is cleared
+                    // there too.
                     if (abort)
                         continue;
                     String p = "";
@@ -154,6 +156,7 @@ namespace Siemens.Simit.SimitESConvert
             if (abort)
             {
                 abort = false;
+                COMAccessHandler.AbortAction = false;
                 return null;
             }
             return re;
