@@ -68,6 +68,9 @@ namespace XMLTransferTool
                       + new AssemblyName(args.Name).Name + ".dll";
         using (var stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resource))
         {
+          // An assembly that is not embedded is left to the runtime's other lookups.
+          if (stream == null)
+            return null;
           // A single Read on a resource stream is relied on to fill the whole buffer.
           byte[] assemblyData = new byte[stream.Length];
           stream.Read(assemblyData, 0, assemblyData.Length);
@@ -339,10 +342,14 @@ namespace XMLTransferTool
         }
         finally
         {
-          bCreate.IsEnabled = true;
-          bClose.IsEnabled = true;
-          bCloseTIA.IsEnabled = true;
-          cbProjects.IsEnabled = true;
+          // The controls belong to the UI thread.
+          Dispatcher.Invoke(new Action(delegate
+          {
+            bCreate.IsEnabled = true;
+            bClose.IsEnabled = true;
+            bCloseTIA.IsEnabled = true;
+            cbProjects.IsEnabled = true;
+          }));
         }
       }
       else
@@ -362,11 +369,14 @@ namespace XMLTransferTool
         }
         finally
         {
-          bCreate.IsEnabled = true;
-          bClose.IsEnabled = true;
-          bCreateTIA.IsEnabled = true;
-          bCloseTIA.IsEnabled = true;
-          cbProjects.IsEnabled = true;
+          Dispatcher.Invoke(new Action(delegate
+          {
+            bCreate.IsEnabled = true;
+            bClose.IsEnabled = true;
+            bCreateTIA.IsEnabled = true;
+            bCloseTIA.IsEnabled = true;
+            cbProjects.IsEnabled = true;
+          }));
         }
       }
     }
@@ -440,7 +450,7 @@ namespace XMLTransferTool
       var hwcnExportExitVal = ExportTia(tempProjectPath, tempFileName, GetTiaDllPath(version));
       lastError = GetErrorText(hwcnExportExitVal); 
       isSuccessful = hwcnExportExitVal == 0;
-      tbStatusTIA.Text = isSuccessful ? "Export successful." : lastError;
+      Dispatcher.Invoke(new Action(delegate { tbStatusTIA.Text = isSuccessful ? "Export successful." : lastError; }));
     }
 
     #endregion worker thread
@@ -459,6 +469,8 @@ namespace XMLTransferTool
       rbProject.IsEnabled = false;
       rbMultiProject.IsEnabled = false;
       tbStatus.Text = "Exporting ...";
+      // Cleared so that a run without a DoWork handler is not shown with an earlier result.
+      isSuccessful = false;
 
       bw = new BackgroundWorker();
       if (sender == bCreate)
