@@ -70,6 +70,11 @@ namespace HWCNExport.Tests
             Assert.Equal("192.168.0.1", ini["TCommLocDevConfig"]["0503"]);
             Assert.Equal(new[] { "TCP" }, ini["OpenComm"].Keys);
             Assert.Equal("127.0.0.1", ini["HostIPForVCID"]["1"]);
+
+            // A passive TCP connection with an unspecified partner has no remote TSAP.
+            string passive = Raw(">07D0<", "><");
+            File.WriteAllText(passive, File.ReadAllText(passive).Replace("\"Active\" Type=\"bool\">true", "\"Active\" Type=\"bool\">false"));
+            Assert.Equal("3FFE0002, P, TCP(192.168.0.1:2001), TCP(192.168.0.20:0)", Ini(Generate(passive), "SoftPLCNet.ini")["VC-Connections"]["conn_7"]);
         }
 
         [Fact]

@@ -51,6 +51,13 @@ namespace HWCNExport.Tests
             string ns;
             Assert.Empty(VCFileGenerator.GetUsedHosts(withoutVC, out ns));
             Assert.Null(ns);
+
+            // An OBJECT without a Type is read with an empty one.
+            string untyped = NewFile("untyped.xml");
+            File.WriteAllText(untyped, "<CONFIGURATION><OBJECT><ATTRIBUTE Name=\"A\" Type=\"string\">a</ATTRIBUTE></OBJECT><OBJECT Type=\"HWCONFIGURATION\"><OBJECT><ATTRIBUTE Name=\"B\" Type=\"string\">b</ATTRIBUTE></OBJECT></OBJECT></CONFIGURATION>");
+            XMLHandler read = new XMLHandler(untyped);
+            Assert.Equal("", read.HWConfiguration.Single().Objects.Single().Type);
+            Assert.Null(read.VCConfiguration);
         }
     }
 }

@@ -59,7 +59,9 @@ namespace Siemens.Simit.SimitESConvertXMLHandler
                 String tmp = @"SOFTWARE\Siemens\SIMIT VC\9.0";
                 // A missing registry key throws here; the catch clears both paths so that
                 // processing goes on with empty inis.
-                object regval = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(tmp).GetValue("Data");
+                Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(tmp);
+                object regval = key.GetValue("Data");
+                key.Close();
                 if (regval != null)
                 {
                     iniPath = regval.ToString() + @"\CPU\" + mlfb + ".ini";

@@ -219,7 +219,7 @@ namespace Siemens.Simit.SimitESConvertXMLHandler
              //in Length
              if ( address.GetAttribute( "Length" , out tempI ) ) { inLen = tempI; }
 			 //hol LengthSize
-             if ( address.GetAttribute( "LengthSize" , out tempLengthSizeS ) && tempLengthSizeS.Equals("BIT") ) { inLen = Math.Max( 1 , inLen / 8 ); }
+             if ( address.GetAttribute( "LengthSize" , out tempLengthSizeS ) && tempLengthSizeS.Equals("BIT") ) { inLen = Math.Max( 1 , ( inLen + 7 ) / 8 ); }
          }
          //Ausgang
          else
@@ -230,7 +230,7 @@ namespace Siemens.Simit.SimitESConvertXMLHandler
              //out Length
              if ( address.GetAttribute( "Length" , out tempI ) ) { outLen = tempI; }
 			 //hol LengthSize
-             if ( address.GetAttribute( "LengthSize" , out tempLengthSizeS ) && tempLengthSizeS.Equals("BIT") ) { outLen = Math.Max( 1 , outLen / 8 ); }
+             if ( address.GetAttribute( "LengthSize" , out tempLengthSizeS ) && tempLengthSizeS.Equals("BIT") ) { outLen = Math.Max( 1 , ( outLen + 7 ) / 8 ); }
          }
          // Every address entry fills only its own direction; the other direction stays 0 until
          // AddLine merges it.

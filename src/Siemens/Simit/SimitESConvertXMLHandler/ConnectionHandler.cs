@@ -838,9 +838,9 @@ namespace Siemens.Simit.SimitESConvertXMLHandler
                 sOutputData += ", " + (c.Active ? "A" : "P");
                 sOutputData += ", " + sProtocol + "(" + c.localEndPoint.LocalIP + ":" + Convert.ToUInt32(c.localEndPoint.LocalTSAP, 16) + ")";
                 // The TCP remote part is left out only for an active connection without a remote
-                // IP; a passive connection always writes it, so an empty RemoteTSAP makes
-                // Convert.ToUInt32 throw or fail.
-                sOutputData += (string.IsNullOrEmpty(c.localEndPoint.RemoteIP) && c.Active ? "" : ", " + sProtocol + "(" + c.localEndPoint.RemoteIP + ":" + Convert.ToUInt32(c.localEndPoint.RemoteTSAP, 16) + ")");
+                // IP; a passive connection always writes it, with port 0 for an unspecified
+                // partner's empty RemoteTSAP.
+                sOutputData += (string.IsNullOrEmpty(c.localEndPoint.RemoteIP) && c.Active ? "" : ", " + sProtocol + "(" + c.localEndPoint.RemoteIP + ":" + (string.IsNullOrEmpty(c.localEndPoint.RemoteTSAP) ? 0 : Convert.ToUInt32(c.localEndPoint.RemoteTSAP, 16)) + ")");
 
             }
             else if (c.Type == ConnectionType.ISOonTCP)
@@ -1308,11 +1308,10 @@ namespace Siemens.Simit.SimitESConvertXMLHandler
                             if (config.GetAttribute("Fast Connection", out fastconnection))
                             {
                                 // Only "fast" is recorded, so "slow" in the file never overrides a
-                                // setting already in the station. A second "fast" entry with the
-                                // same ID makes Dictionary.Add throw.
+                                // setting already in the station. A repeated ID is recorded once.
                                 if (fastconnection.Equals("fast"))
                                 {
-                                    fastConnection.Add(id, fastconnection.Equals("fast"));
+                                    fastConnection[id] = fastconnection.Equals("fast");
                                 }
                             }
                         }

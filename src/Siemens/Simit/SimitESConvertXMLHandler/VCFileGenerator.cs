@@ -35,7 +35,9 @@ namespace Siemens.Simit.SimitESConvertXMLHandler
                     String rKey = "SOFTWARE"+ @"\"+"Siemens"+ @"\"+"SIMIT VC" + @"\"+"9.0"; //SOFTWARE/Siemens/SIMIT VC/9.0
                     // OpenSubKey returns null when the key is absent, so the GetValue call then
                     // throws; the catch below turns that case into a null result.
-                    Object regEntry = Registry.LocalMachine.OpenSubKey(rKey).GetValue("Data");
+                    RegistryKey key = Registry.LocalMachine.OpenSubKey(rKey);
+                    Object regEntry = key.GetValue("Data");
+                    key.Close();
                     if (regEntry != null) {
                         defaultIniFilename = regEntry.ToString() + @"\" + SOFTPLC_INI;
                     }

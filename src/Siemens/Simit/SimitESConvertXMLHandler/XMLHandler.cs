@@ -18,9 +18,10 @@ namespace Siemens.Simit.SimitESConvertXMLHandler
         public static string dtd = "\n";
         /// <summary>
         /// Used by CleanInvalidXmlChars to strip characters that are not allowed in XML before
-        /// string values are written.
+        /// string values are written. Characters above U+FFFF are kept as surrogate pairs; a lone
+        /// surrogate is stripped.
         /// </summary>
-        private static string re = "[^\\x09\\x0A\\x0D\\x20-\\uD7FF\\uE000-\\uFFFD\\u10000-u10FFFF]";
+        private static string re = "[^\\x09\\x0A\\x0D\\x20-\\uD7FF\\uE000-\\uFFFD\\uD800-\\uDFFF]|[\\uD800-\\uDBFF](?![\\uDC00-\\uDFFF])|(?<![\\uD800-\\uDBFF])[\\uDC00-\\uDFFF]";
         private string filename;
         private XMLObject configuration = new XMLObject("CONFIGURATION");
 
@@ -144,66 +145,75 @@ namespace Siemens.Simit.SimitESConvertXMLHandler
         private bool ReadFrom(bool readVCConfigurationOnly)
         {
             XmlTextReader r = new XmlTextReader(this.FileName);
-            // A null resolver keeps the reader from fetching external DTDs or entities.
-            r.XmlResolver = null;
-            r.MoveToContent();
-            while (r.Read())
+            try
             {
-                if (!r.IsEmptyElement)
+                // A null resolver keeps the reader from fetching external DTDs or entities.
+                r.XmlResolver = null;
+                r.MoveToContent();
+                while (r.Read())
                 {
-                    switch (r.NodeType)
+                    if (!r.IsEmptyElement)
                     {
-                        case XmlNodeType.Element:
-                            if (r.Name.ToUpper().Equals("OBJECT"))
-                            {
-                                String type = r.GetAttribute("Type");
-                                if (readVCConfigurationOnly)
+                        switch (r.NodeType)
+                        {
+                            case XmlNodeType.Element:
+                                if (r.Name.ToUpper().Equals("OBJECT"))
                                 {
-                                    // When only the VC configuration is wanted, sibling OBJECTs
-                                    // are skipped until the VCCONFIGURATION is found. If it is not
-                                    // found, GetAttribute returns null and no object is read.
-                                    while (type != null && !type.ToUpper().Equals("VCCONFIGURATION"))
+                                    String type = r.GetAttribute("Type");
+                                    if (readVCConfigurationOnly)
                                     {
-                                        r.ReadToNextSibling("OBJECT");
-                                        type = r.GetAttribute("Type");
+                                        // When only the VC configuration is wanted, sibling OBJECTs
+                                        // are skipped until the VCCONFIGURATION is found. If it is not
+                                        // found, GetAttribute returns null and no object is read.
+                                        while (type != null && !type.ToUpper().Equals("VCCONFIGURATION"))
+                                        {
+                                            r.ReadToNextSibling("OBJECT");
+                                            type = r.GetAttribute("Type");
+                                        }
+                                        if (type == null)
+                                            break;
                                     }
-                                    if (type == null)
-                                        break;
+                                    // XMLObject reads the element's whole subtree, so afterwards the
+                                    // reader is positioned past this object.
+                                    XMLObject xobi = new XMLObject(r, type);
+                                    this.configuration.AddObject(xobi);
+                                    if (readVCConfigurationOnly && type != null && type.ToUpper().Equals("VCCONFIGURATION"))
+                                    {
+                                        // Found and finished
+                                        r.Close();
+                                        r = null;
+                                        return true;
+                                    }
                                 }
-                                // XMLObject reads the element's whole subtree, so afterwards the
-                                // reader is positioned past this object.
-                                XMLObject xobi = new XMLObject(r, type);
-                                this.configuration.AddObject(xobi);
-                                if (readVCConfigurationOnly && type != null && type.ToUpper().Equals("VCCONFIGURATION"))
+                                else if (r.Name.ToUpper().Equals("ATTRIBUTE"))
                                 {
-                                    // Found and finished
-                                    r.Close();
-                                    r = null;
-                                    return true;
+                                    String type = "";
+                                    String name = "";
+                                    if (r.MoveToAttribute("Name"))
+                                        name = r.GetAttribute("Name");
+                                    if (r.MoveToAttribute("Type"))
+                                        type = r.GetAttribute("Type");
+                                    XMLAttribute x = new XMLAttribute(r, type, name);
+                                    // Top-level ATTRIBUTE elements go onto the CONFIGURATION object; a
+                                    // repeated name replaces the earlier value.
+                                    this.configuration.AddAttribute(x.name, x.value);
                                 }
-                            }
-                            else if (r.Name.ToUpper().Equals("ATTRIBUTE"))
-                            {
-                                String type = "";
-                                String name = "";
-                                if (r.MoveToAttribute("Name"))
-                                    name = r.GetAttribute("Name");
-                                if (r.MoveToAttribute("Type"))
-                                    type = r.GetAttribute("Type");
-                                XMLAttribute x = new XMLAttribute(r, type, name);
-                                // Top-level ATTRIBUTE elements go onto the CONFIGURATION object; a
-                                // repeated name replaces the earlier value.
-                                this.configuration.AddAttribute(x.name, x.value);
-                            }
-                            break;
-                        case XmlNodeType.EndElement:
-                            break;
+                                break;
+                            case XmlNodeType.EndElement:
+                                break;
+                        }
                     }
                 }
+                r.Close();
+                r = null;
+                return true;
             }
-            r.Close();
-            r = null;
-            return true;
+            finally
+            {
+                // The file is closed also when reading throws.
+                if (r != null)
+                    r.Close();
+            }
         }
 
         /// <summary>
@@ -219,41 +229,50 @@ namespace Siemens.Simit.SimitESConvertXMLHandler
             settings.Encoding = System.Text.Encoding.UTF8;
             settings.Indent = true;
             XmlWriter w = XmlWriter.Create(this.filename, settings);
-            // The DTD is embedded in the DOCTYPE, so it must be built before the root element is
-            // written.
-            CreateDTD();
-            w.WriteDocType("CONFIGURATION", null, null, dtd);
-            // Remove dtd for next output
-            dtd = "\n";
-            w.WriteStartElement("CONFIGURATION");
-            // Add Obligatory Attributes
-            w.WriteStartElement("ATTRIBUTE");
-            w.WriteAttributeString("Name", "FormatVersion");
-            w.WriteAttributeString("Type", "string");
-            w.WriteValue(XMLHandler.XMLVersion);
-            w.WriteEndElement();
-            w.WriteStartElement("ATTRIBUTE");
-            w.WriteAttributeString("Name", "Tool");
-            w.WriteAttributeString("Type", "string");
-            w.WriteValue(ToolName);
-            w.WriteEndElement();
-            w.WriteStartElement("ATTRIBUTE");
-            w.WriteAttributeString("Name", "Created");
-            w.WriteAttributeString("Type", "string");
-            w.WriteValue(DateTime.Now.ToString());
-            w.WriteEndElement();
-            if (this.VCConfiguration != null) // VC Configuration
-                this.VCConfiguration.WriteXMLObject(w);
-            if (this.SUConfiguration != null) // SU Configuration
-                this.SUConfiguration.WriteXMLObject(w);
-            foreach (XMLObject x in this.HWConfiguration) // HW Configuration
-                x.WriteXMLObject(w);
+            try
+            {
+                // The DTD is embedded in the DOCTYPE, so it must be built before the root element is
+                // written.
+                CreateDTD();
+                w.WriteDocType("CONFIGURATION", null, null, dtd);
+                // Remove dtd for next output
+                dtd = "\n";
+                w.WriteStartElement("CONFIGURATION");
+                // Add Obligatory Attributes
+                w.WriteStartElement("ATTRIBUTE");
+                w.WriteAttributeString("Name", "FormatVersion");
+                w.WriteAttributeString("Type", "string");
+                w.WriteValue(XMLHandler.XMLVersion);
+                w.WriteEndElement();
+                w.WriteStartElement("ATTRIBUTE");
+                w.WriteAttributeString("Name", "Tool");
+                w.WriteAttributeString("Type", "string");
+                w.WriteValue(ToolName);
+                w.WriteEndElement();
+                w.WriteStartElement("ATTRIBUTE");
+                w.WriteAttributeString("Name", "Created");
+                w.WriteAttributeString("Type", "string");
+                w.WriteValue(DateTime.Now.ToString());
+                w.WriteEndElement();
+                if (this.VCConfiguration != null) // VC Configuration
+                    this.VCConfiguration.WriteXMLObject(w);
+                if (this.SUConfiguration != null) // SU Configuration
+                    this.SUConfiguration.WriteXMLObject(w);
+                foreach (XMLObject x in this.HWConfiguration) // HW Configuration
+                    x.WriteXMLObject(w);
 
-            w.WriteEndElement();
-            w.Flush();
-            w.Close();
-            w = null;
-            return true;
+                w.WriteEndElement();
+                w.Flush();
+                w.Close();
+                w = null;
+                return true;
+            }
+            finally
+            {
+                // The file is closed also when writing throws.
+                if (w != null)
+                    w.Close();
+            }
         }
 
         public static string GetVersion()
@@ -334,7 +353,8 @@ namespace Siemens.Simit.SimitESConvertXMLHandler
         /// </summary>
         public XMLObject(XmlTextReader reader, String type)
         {
-            this.type = type;
+            // An OBJECT without a Type attribute gets an empty type, as a new object has.
+            this.type = type ?? "";
 
             while (reader.Read())
             {
