@@ -520,7 +520,6 @@ namespace Siemens.Simit.SimitESConvertXMLHandler
 
         public static bool FillLocalEndpoints(List<NetworkPort> localPorts, List<Connection> localConnections, int vcID)
         {
-            // sub-step 5
             foreach (Connection c in localConnections)
             {
                 if (c.localEndPoint != null)
@@ -555,7 +554,6 @@ namespace Siemens.Simit.SimitESConvertXMLHandler
 
         public static bool FillRemoteEndpoints(List<Connection> localConnections, Dictionary<int, List<Connection>> allOtherConnections)
         {
-            // sub-step 6
             foreach (Connection c in localConnections)
             {
                 // Only connections that are still unpaired are matched; connections that already
@@ -879,7 +877,6 @@ namespace Siemens.Simit.SimitESConvertXMLHandler
         /// </summary>
         private bool SortLocalConnections()
         {
-            //step 7
             foreach (Connection c in connections)
             {
                 if (c.localEndPoint != null && c.remoteEndPoint != null)

@@ -101,7 +101,7 @@ namespace Siemens.Simit.SimitESConvertXMLHandler
                         String hostEntryDns = hostEntry;
                         try {
                             // Hosts are keyed by their resolved DNS name so they can be compared
-                            // with the local host name from line 65. If resolution fails, the raw
+                            // with the local host name read above. If resolution fails, the raw
                             // Name attribute is kept, and that entry only matches if it already
                             // equals the local DNS name.
                             hostEntryDns = Dns.GetHostEntry(hostEntry).HostName;
