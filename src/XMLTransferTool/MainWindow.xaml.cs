@@ -274,10 +274,10 @@ namespace XMLTransferTool
     {
       // get list of all resources
       Assembly assembly = Assembly.GetExecutingAssembly();
-      var myReources = new List<string>(assembly.GetManifestResourceNames());
+      var resourceNames = new List<string>(assembly.GetManifestResourceNames());
 
       // get namespace for resource
-      foreach (var resource in myReources)
+      foreach (var resource in resourceNames)
       {
         using (Stream stream = assembly.GetManifestResourceStream(resource))
         {

@@ -39,7 +39,7 @@ namespace Siemens.Simit.SimitESConvert
         /// The STEP 7 COM root object. It is created on the STA worker thread in Loop and only used
         /// from that thread, which is why every read goes through the trigger/notify handshake.
         /// </summary>
-        private static ISimatic4 s = null;
+        private static ISimatic4 simatic = null;
 
         private static COMAccessHandler instance;
 
@@ -238,11 +238,11 @@ namespace Siemens.Simit.SimitESConvert
             {
                 // If STEP 7 is not installed this throws. The handler then stays usable but
                 // answers every request without reading anything.
-                s = new SimaticClass();
+                simatic = new SimaticClass();
                 // Autosave is switched off and unattended server mode is on. This keeps the
                 // engineering software from saving or prompting while it is read.
-                s.AutomaticSave = 0;
-                s.UnattendedServerMode = true;
+                simatic.AutomaticSave = 0;
+                simatic.UnattendedServerMode = true;
                 isStep7Installed = true;
             }
             catch (Exception Ex)
@@ -298,7 +298,7 @@ namespace Siemens.Simit.SimitESConvert
         {
             s7ProjectList = new List<XMLObject>();
             s7MultiProjectList = new List<XMLObject>();
-            IEnumerator iterator = s.Projects.GetEnumerator();
+            IEnumerator iterator = simatic.Projects.GetEnumerator();
             S7Project projectTemp = null;
             while (iterator.MoveNext())
             {
@@ -357,10 +357,10 @@ namespace Siemens.Simit.SimitESConvert
             hwProject.AddAttribute("ProjectPath", s7ProjectPath);
             // The project collection is copied into a list first and searched afterwards. The
             // first project whose Name and LogPath both match is used.
-            if (s != null)
+            if (simatic != null)
             {
                 List<IS7Project> projectsList = new List<IS7Project>();
-                foreach (IS7Project projectTemp in s.Projects)
+                foreach (IS7Project projectTemp in simatic.Projects)
                 {
                     projectsList.Add(projectTemp);
                 }
@@ -504,10 +504,10 @@ namespace Siemens.Simit.SimitESConvert
                                                             // A program is tied to a module by equal LogPath.
                                                             // The same symbol table is attached to every module
                                                             // with that path.
-                                                            string tempLogPath2 = (string)((IS7Module)program.Module).LogPath;
+                                                            string programLogPath = (string)((IS7Module)program.Module).LogPath;
                                                             if (tempS7Module.GetAttribute("LogPath", out tempLogPath))
                                                             {
-                                                                if (tempLogPath.Equals(tempLogPath2))
+                                                                if (tempLogPath.Equals(programLogPath))
                                                                 {
                                                                     tempS7Module.AddObject(ASCHandler.ReadHWSymbolTable(exportFile));
                                                                 }
@@ -1154,12 +1154,12 @@ namespace Siemens.Simit.SimitESConvert
             List<XMLObject> xmlAddressList = new List<XMLObject>();
             if (addresses != null)
             {
-                List<IS7Address> internAdressesList = new List<IS7Address>();
+                List<IS7Address> addressList = new List<IS7Address>();
                 foreach (IS7Address address in addresses)
                 {
-                    internAdressesList.Add(address);
+                    addressList.Add(address);
                 }
-                foreach (IS7Address address in internAdressesList)
+                foreach (IS7Address address in addressList)
                 {
                     if (!abort)
                     {
@@ -1467,15 +1467,15 @@ namespace Siemens.Simit.SimitESConvert
         /// <summary>
         /// Collects all attributes of a module or a connection as strings keyed by name.
         /// </summary>
-        private static Dictionary<string,string> GetAllAttributes(object obi)
+        private static Dictionary<string,string> GetAllAttributes(object comObject)
         {
             string attributeName;
             object obj; 
             Dictionary<string, string> attributeDict = new Dictionary<string,string>();
             // For modules, a repeated attribute name makes Dictionary.Add throw.
-            if(obi is IS7Module5)
+            if(comObject is IS7Module5)
             {
-                IS7Module5 module = (obi as IS7Module5);
+                IS7Module5 module = (comObject as IS7Module5);
                 module.GetFirstAttribute(out attributeName, out obj);
                 attributeDict.Add(attributeName,Convert.ToString(obj));
                 while (module.GetNextAttribute(out attributeName, out obj) > 0)
@@ -1485,10 +1485,10 @@ namespace Siemens.Simit.SimitESConvert
             }
             // For connections, the first value of a repeated name is kept and later ones are only
             // logged.
-            if(obi is IS7Conn)
+            if(comObject is IS7Conn)
             {
-                IS7Conn module = (obi as IS7Conn);
-                module.GetFirstAttribute(out attributeName, out obj);
+                IS7Conn connection = (comObject as IS7Conn);
+                connection.GetFirstAttribute(out attributeName, out obj);
                 if (!attributeDict.ContainsKey(attributeName))
                 {
                     attributeDict.Add(attributeName, Convert.ToString(obj));
@@ -1498,7 +1498,7 @@ namespace Siemens.Simit.SimitESConvert
                     Log.Basic.Verb("Double AttributeName:" + attributeName + ": 1.Value :"+ attributeDict[attributeName] + ": 2.Value :" + Convert.ToString(obj), false);
                 }
 
-                while (module.GetNextAttribute(out attributeName, out obj) > 0)
+                while (connection.GetNextAttribute(out attributeName, out obj) > 0)
                 {
                     if (!attributeDict.ContainsKey(attributeName))
                     {
@@ -1562,15 +1562,15 @@ namespace Siemens.Simit.SimitESConvert
         /// Reads all module parameters as strings, keeping the first value of each name. On any
         /// error the parameters read so far are returned.
         /// </summary>
-        private static Dictionary<string, string> GetAllParameters(object obi)
+        private static Dictionary<string, string> GetAllParameters(object comObject)
         {
             string name, valueString;
             Dictionary<string, string> parameterDict = new Dictionary<string, string>();
             try
             {
-                if (obi is IS7Module5)
+                if (comObject is IS7Module5)
                 {
-                    IS7Module5 module = (obi as IS7Module5);
+                    IS7Module5 module = (comObject as IS7Module5);
                     ModuleIoFlags_t flags;
                     int index;
                     // Nothing is collected unless the first call reports a parameter with a value

@@ -59,13 +59,13 @@ namespace Siemens.Simit.SimitESConvert
                     xmlh.WriteTo("MultiProjectTransfer");
                     break;
                 default:
-                    XMLObject xobi = new XMLObject("HWCONFIGURATION");
+                    XMLObject projectList = new XMLObject("HWCONFIGURATION");
                     foreach (XMLObject xo in ReadS7ProjectList())
-                        xobi.AddObject(xo);
+                        projectList.AddObject(xo);
                     foreach (XMLObject xo in ReadS7MultiProjectList())
-                        xobi.AddObject(xo);
-                    xmlh.Configuration.AddObject(xobi);
-                    if (xobi.Objects.Count > 0)
+                        projectList.AddObject(xo);
+                    xmlh.Configuration.AddObject(projectList);
+                    if (projectList.Objects.Count > 0)
                         xmlh.WriteTo("ProjectListTransfer");
                     break;
             }
@@ -95,19 +95,19 @@ namespace Siemens.Simit.SimitESConvert
         {
             // Without the engineering software, returns an HWCONFIGURATION holding only the
             // project name and path.
-            XMLObject re = null;
+            XMLObject result = null;
             if (COMAccessHandler.Instance != null && COMAccessHandler.Instance.IsStep7Installed)
             {
                 COMAccessHandler.Instance.S7ProjectName = name;
                 COMAccessHandler.Instance.S7ProjectPath = path;
 
-                re = COMAccessHandler.Instance.S7Project;
+                result = COMAccessHandler.Instance.S7Project;
             }
             else
             {
-                re = new XMLObject("HWCONFIGURATION");
-                re.AddAttribute("ProjectName", name);
-                re.AddAttribute("ProjectPath", path);
+                result = new XMLObject("HWCONFIGURATION");
+                result.AddAttribute("ProjectName", name);
+                result.AddAttribute("ProjectPath", path);
             }
             // After an abort the flag is reset and null is returned, which AddObject ignores.
             if (abort)
@@ -115,13 +115,13 @@ namespace Siemens.Simit.SimitESConvert
                 abort = false;
                 return null;
             }
-            return re;
+            return result;
         }
 
         [Obfuscation(Feature = "renaming", Exclude = true, StripAfterObfuscation = false)]
         public static List<XMLObject> ReadS7MultiProjectFromES(string name, string path)
         {
-            List<XMLObject> re = new List<XMLObject>();
+            List<XMLObject> result = new List<XMLObject>();
             if (COMAccessHandler.Instance != null && COMAccessHandler.Instance.IsStep7Installed)
             {
                 foreach (XMLObject xo in MultiProjectFileHandler.GetProjectsForMultiProject(name, path))
@@ -131,27 +131,27 @@ namespace Siemens.Simit.SimitESConvert
                     // there too.
                     if (abort)
                         continue;
-                    String p = "";
-                    String pp = "";
+                    String projectPath = "";
+                    String projectName = "";
                     // Entries need both a Name and a Path to be read; any others are skipped
                     // silently.
-                    if (xo.GetAttribute("Name", out pp) && xo.GetAttribute("Path", out p))
+                    if (xo.GetAttribute("Name", out projectName) && xo.GetAttribute("Path", out projectPath))
                     {
-                        COMAccessHandler.Instance.S7ProjectName = pp;
-                        COMAccessHandler.Instance.S7ProjectPath = p;
+                        COMAccessHandler.Instance.S7ProjectName = projectName;
+                        COMAccessHandler.Instance.S7ProjectPath = projectPath;
 
-                        XMLObject tmp = COMAccessHandler.Instance.S7Project;
-                        if (tmp != null)
-                            re.Add(tmp);
+                        XMLObject project = COMAccessHandler.Instance.S7Project;
+                        if (project != null)
+                            result.Add(project);
                     }
                 }
             }
             else
             {
-                XMLObject tmp = new XMLObject("HWCONFIGURATION");
-                tmp.AddAttribute("ProjectName", name);
-                tmp.AddAttribute("ProjectPath", path);
-                re.Add(tmp);
+                XMLObject project = new XMLObject("HWCONFIGURATION");
+                project.AddAttribute("ProjectName", name);
+                project.AddAttribute("ProjectPath", path);
+                result.Add(project);
             }
             if (abort)
             {
@@ -159,7 +159,7 @@ namespace Siemens.Simit.SimitESConvert
                 COMAccessHandler.AbortAction = false;
                 return null;
             }
-            return re;
+            return result;
         }
 
     }

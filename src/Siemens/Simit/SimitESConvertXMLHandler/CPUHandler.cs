@@ -56,10 +56,10 @@ namespace Siemens.Simit.SimitESConvertXMLHandler
             String iniPath = null;
             String defPath = null;
             try {
-                String tmp = @"SOFTWARE\Siemens\SIMIT VC\9.0";
+                String keyPath = @"SOFTWARE\Siemens\SIMIT VC\9.0";
                 // A missing registry key throws here; the catch clears both paths so that
                 // processing goes on with empty inis.
-                Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(tmp);
+                Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(keyPath);
                 object regval = key.GetValue("Data");
                 key.Close();
                 if (regval != null)

@@ -265,12 +265,12 @@ namespace Siemens.Simit.SimitESConvertXMLHandler
             // first find central ioSystem
             foreach (XMLObject ios in station.Objects)
             {
-                string ts = "";
+                string ioSystemType = "";
                 if (ios.Type.Equals("HWIOSystem"))
                 {
-                    if (ios.GetAttribute("IOSystemType", out ts))
+                    if (ios.GetAttribute("IOSystemType", out ioSystemType))
                     {
-                        if (ts.Equals("Central"))
+                        if (ioSystemType.Equals("Central"))
                         {
                             // second find the device
                             foreach (XMLObject device in ios.Objects)
@@ -388,13 +388,13 @@ namespace Siemens.Simit.SimitESConvertXMLHandler
                 {
                     if (ios.Type.Equals("HWIOSystem"))
                     {
-                        string ts;
+                        string ioSystemType;
 
-                        if (ios.GetAttribute("IOSystemType", out ts))
+                        if (ios.GetAttribute("IOSystemType", out ioSystemType))
                         {
                             int rack = 0;
                             int slot = 0;
-                            if (ts.Equals("Central"))
+                            if (ioSystemType.Equals("Central"))
                             {
                                 foreach (XMLObject device in ios.Objects)
                                 {
@@ -573,29 +573,29 @@ namespace Siemens.Simit.SimitESConvertXMLHandler
                         // within the same station can be paired as well.
                         foreach (int stationID in allOtherConnections.Keys)
                         {
-                            foreach (Connection ccc in allOtherConnections[stationID])
+                            foreach (Connection other in allOtherConnections[stationID])
                             {
-                                if (ccc.localEndPoint != null && ccc.remoteEndPoint == null)
+                                if (other.localEndPoint != null && other.remoteEndPoint == null)
                                 {
                                     bool ip = false;
 
-                                    if (c.Type == ccc.Type)
+                                    if (c.Type == other.Type)
                                     {
                                         // If any of the four addresses is empty, one matching
                                         // direction is enough to count as an IP match; otherwise
                                         // both directions must match. With an empty address the
                                         // Equals call on it matches nothing, and a null LocalIP
                                         // would throw.
-                                        if (string.IsNullOrEmpty(c.localEndPoint.RemoteIP) || string.IsNullOrEmpty(c.localEndPoint.LocalIP) || string.IsNullOrEmpty(ccc.localEndPoint.RemoteIP) || string.IsNullOrEmpty(ccc.localEndPoint.LocalIP))
+                                        if (string.IsNullOrEmpty(c.localEndPoint.RemoteIP) || string.IsNullOrEmpty(c.localEndPoint.LocalIP) || string.IsNullOrEmpty(other.localEndPoint.RemoteIP) || string.IsNullOrEmpty(other.localEndPoint.LocalIP))
                                         {
-                                            if (c.localEndPoint.LocalIP.Equals(ccc.localEndPoint.RemoteIP) || c.localEndPoint.RemoteIP.Equals(ccc.localEndPoint.LocalIP))
+                                            if (c.localEndPoint.LocalIP.Equals(other.localEndPoint.RemoteIP) || c.localEndPoint.RemoteIP.Equals(other.localEndPoint.LocalIP))
                                             {
                                                 ip = true;
                                             }
                                         }
                                         else
                                         {
-                                            if (c.localEndPoint.LocalIP.Equals(ccc.localEndPoint.RemoteIP) && c.localEndPoint.RemoteIP.Equals(ccc.localEndPoint.LocalIP))
+                                            if (c.localEndPoint.LocalIP.Equals(other.localEndPoint.RemoteIP) && c.localEndPoint.RemoteIP.Equals(other.localEndPoint.LocalIP))
                                             {
                                                 ip = true;
                                             }
@@ -608,10 +608,10 @@ namespace Siemens.Simit.SimitESConvertXMLHandler
                                         // equals the other's remote TSAP. Both sides are linked at
                                         // once, so the partner is skipped on its own pass because
                                         // its remoteEndPoint is already set.
-                                        if (c.localEndPoint.LocalTSAP.Equals(ccc.localEndPoint.RemoteTSAP) && c.localEndPoint.RemoteTSAP.Equals(ccc.localEndPoint.LocalTSAP))
+                                        if (c.localEndPoint.LocalTSAP.Equals(other.localEndPoint.RemoteTSAP) && c.localEndPoint.RemoteTSAP.Equals(other.localEndPoint.LocalTSAP))
                                         {
-                                            c.remoteEndPoint = ccc.localEndPoint;
-                                            ccc.remoteEndPoint = c.localEndPoint;
+                                            c.remoteEndPoint = other.localEndPoint;
+                                            other.remoteEndPoint = c.localEndPoint;
                                         }
                                     }
                                 }
@@ -932,10 +932,10 @@ namespace Siemens.Simit.SimitESConvertXMLHandler
 
             foreach (XMLObject ios in station.Objects)
             {
-                string out1 = "";
-                if (ios.GetAttribute("IOSystemType", out out1))
+                string ioSystemType = "";
+                if (ios.GetAttribute("IOSystemType", out ioSystemType))
                 {
-                    if (out1.Equals("Central"))
+                    if (ioSystemType.Equals("Central"))
                     {
                         foreach (XMLObject device in ios.Objects)
                         {
@@ -979,10 +979,10 @@ namespace Siemens.Simit.SimitESConvertXMLHandler
 
             foreach (XMLObject ios in station.Objects)
             {
-                string out1;
+                string ioSystemType;
                 if (ios.Type.Equals("HWIOSystem"))
-                    if (ios.GetAttribute("IOSystemType", out out1))
-                        if (out1.Equals("Central"))
+                    if (ios.GetAttribute("IOSystemType", out ioSystemType))
+                        if (ioSystemType.Equals("Central"))
                         {
                             foreach (XMLObject device in ios.Objects)
                             {
@@ -1086,10 +1086,10 @@ namespace Siemens.Simit.SimitESConvertXMLHandler
             Dictionary<int, string> freeIPList = new Dictionary<int, string>();
             foreach (XMLObject ios in station.Objects)
             {
-                string out1;
+                string ioSystemType;
                 if (ios.Type.Equals("HWIOSystem"))
-                    if (ios.GetAttribute("IOSystemType", out out1))
-                        if (out1.Equals("Central"))
+                    if (ios.GetAttribute("IOSystemType", out ioSystemType))
+                        if (ioSystemType.Equals("Central"))
                         {
                             foreach (XMLObject device in ios.Objects)
                             {
@@ -1318,10 +1318,10 @@ namespace Siemens.Simit.SimitESConvertXMLHandler
 
             foreach (XMLObject ios in station.Objects)
             {
-                string out1;
+                string ioSystemType;
                 if (ios.Type.Equals("HWIOSystem"))
-                    if (ios.GetAttribute("IOSystemType", out out1))
-                        if (out1.Equals("Central"))
+                    if (ios.GetAttribute("IOSystemType", out ioSystemType))
+                        if (ioSystemType.Equals("Central"))
                         {
                             foreach (XMLObject device in ios.Objects)
                             {

@@ -21,7 +21,7 @@ namespace Siemens.Simit.SimitESConvertXMLHandler
         /// string values are written. Characters above U+FFFF are kept as surrogate pairs; a lone
         /// surrogate is stripped.
         /// </summary>
-        private static string re = "[^\\x09\\x0A\\x0D\\x20-\\uD7FF\\uE000-\\uFFFD\\uD800-\\uDFFF]|[\\uD800-\\uDBFF](?![\\uDC00-\\uDFFF])|(?<![\\uD800-\\uDBFF])[\\uDC00-\\uDFFF]";
+        private static string invalidXmlCharsPattern = "[^\\x09\\x0A\\x0D\\x20-\\uD7FF\\uE000-\\uFFFD\\uD800-\\uDFFF]|[\\uD800-\\uDBFF](?![\\uDC00-\\uDFFF])|(?<![\\uD800-\\uDBFF])[\\uDC00-\\uDFFF]";
         private string filename;
         private XMLObject configuration = new XMLObject("CONFIGURATION");
 
@@ -337,7 +337,7 @@ namespace Siemens.Simit.SimitESConvertXMLHandler
             // From xml spec valid chars: 
             // #x9 | #xA | #xD | [#x20-#xD7FF] | [#xE000-#xFFFD] | [#x10000-#x10FFFF]     
             // any Unicode character, excluding the surrogate blocks, FFFE, and FFFF.
-            return System.Text.RegularExpressions.Regex.Replace(text, XMLHandler.re, "");
+            return System.Text.RegularExpressions.Regex.Replace(text, XMLHandler.invalidXmlCharsPattern, "");
         }
     }
 
