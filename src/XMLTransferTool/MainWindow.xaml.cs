@@ -123,7 +123,7 @@ namespace XMLTransferTool
       cbProjects.ItemsSource = Projects;
 
       // put version number in title
-      MyTitle = "HWCNExport " + XMLHandler.GetVersion();  
+      MyTitle = ApplicationName + " " + XMLHandler.GetVersion();  
       tbStatus.Text = "Wait ...";
       
       // Check command line arguments and start hidden

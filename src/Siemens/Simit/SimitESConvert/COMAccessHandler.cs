@@ -554,8 +554,7 @@ namespace Siemens.Simit.SimitESConvert
             // subsystems.
             if (station.Racks.Count > 0)
             {
-                XMLObject xmlRacks = null;
-                xmlRacks = ReadS7RacksFromES(station.Racks);
+                XMLObject xmlRacks = ReadS7RacksFromES(station.Racks);
                 if (xmlRacks != null)
                 {
                     hwStation.AddObject(xmlRacks);
@@ -610,7 +609,7 @@ namespace Siemens.Simit.SimitESConvert
         {
             if (subsystem == null)
             {
-                Log.Basic.Err("Empty SubSystem: {0}", Environment.StackTrace.ToString(), false);
+                Log.Basic.Err("Empty SubSystem: {0}", Environment.StackTrace, false);
                 return null;
             }
             XMLObject subsystemObj = new XMLObject("HWIOSystem");
@@ -838,7 +837,7 @@ namespace Siemens.Simit.SimitESConvert
         {
             if (module == null)
             {
-                Log.Basic.Err("Empty Module: {0}", Environment.StackTrace.ToString(), false);
+                Log.Basic.Err("Empty Module: {0}", Environment.StackTrace, false);
                 return null;
             }
             XMLObject s7m = new XMLObject("HWModule");
@@ -1237,7 +1236,7 @@ namespace Siemens.Simit.SimitESConvert
                 int isActive = 0;
                 if (int.TryParse(connectionAttributes["ACTIVE_CONN_SETUP"], out isActive))
                 {
-                    xmlConn.AddAttribute("Active", isActive > 0 ? true : false);
+                    xmlConn.AddAttribute("Active", isActive > 0);
                 }
             }
 
@@ -1612,8 +1611,7 @@ namespace Siemens.Simit.SimitESConvert
         /// </summary>
         private static void ReadS7ModuleProperties(IS7Module s7module, XMLObject xmlModule)
         {
-            Dictionary<string, string> s7moduleParameter = new Dictionary<string, string>();
-            s7moduleParameter = GetAllParameters(s7module);
+            Dictionary<string, string> s7moduleParameter = GetAllParameters(s7module);
             Dictionary<string, string> xmlModuleNumericProperties = new Dictionary<string, string>();
             Dictionary<string, string> xmlModuleStringProperties = new Dictionary<string, string>();
 

@@ -245,10 +245,10 @@ namespace Siemens.Simit.SimitESConvertXMLHandler
      //ist nur im neuen Datensatz der Ausgang vorhanden, wird nur der Ausgang eingefügt.
      private Boolean AddLine( String line )
      {
-         String[] newLine = line.Split( ';' );
+         String[] newLine = line.Split( CSV_SEPARATOR );
          foreach ( String s in lines )
          {
-             String[] oldLine = s.Split( ';' );
+             String[] oldLine = s.Split( CSV_SEPARATOR );
              // A row matches on the first six columns (area through subslot), so input and output
              // entries of one location end up in one row.
              if ( oldLine.Length > 9 && oldLine.Length == newLine.Length && oldLine[0].Equals( newLine[0] ) && oldLine[1].Equals( newLine[1] ) && oldLine[2].Equals( newLine[2] ) && oldLine[3].Equals( newLine[3] ) && oldLine[4].Equals( newLine[4] ) && oldLine[5].Equals( newLine[5] ) )

@@ -204,13 +204,10 @@ namespace Siemens.Simit.SimitESConvertXMLHandler
         /// </summary>
         internal static bool IsIP(string strIP)
         {
-            char ch = '.';
-            string[] nums = strIP.Split(ch);
+            string[] nums = strIP.Split('.');
 
             if (nums.Length != 4) return false;
 
-            Int16 MAXVALUE = new Int16();
-            MAXVALUE = 255;
             foreach (string s in nums)
             {
                 if (s.Length > 3)
@@ -218,7 +215,7 @@ namespace Siemens.Simit.SimitESConvertXMLHandler
                     return false;
                 }
 
-                if (int.Parse(s) > MAXVALUE)
+                if (int.Parse(s) > byte.MaxValue)
                 {
                     return false;
                 }

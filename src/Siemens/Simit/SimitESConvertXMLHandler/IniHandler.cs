@@ -226,12 +226,12 @@ namespace Siemens.Simit.SimitESConvertXMLHandler
                     {
                         // True becomes "1" and false becomes "0". MainRack and MasterCPU are
                         // always written as "1" together with HSystem.
-                        AddValue( "StartUp" , "HSystem" , ( tempB==true ? 1 : 0 ).ToString() );
+                        AddValue( "StartUp" , "HSystem" , ( tempB ? 1 : 0 ).ToString() );
                         AddValue( "StartUp" , "MainRack" , "1" );   //muss gesetzt sein
                         AddValue( "StartUp" , "MasterCPU" , "1" ); //muss gesetzt sein
                     }
                     //CPUSetup FSystem
-                    if ( key.Equals( "FSystem" ) && xobi.GetAttribute( key , out tempB ) ) { AddValue( "StartUp" , "FSystem" , ( tempB==true ? 1 : 0 ).ToString() ); }
+                    if ( key.Equals( "FSystem" ) && xobi.GetAttribute( key , out tempB ) ) { AddValue( "StartUp" , "FSystem" , ( tempB ? 1 : 0 ).ToString() ); }
                     //CPUSetup SLevel
                     if ( key.Equals( "SLevel" ) && xobi.GetAttribute( key , out temp ) ) { AddValue( "StartUp" , "SLevel" , temp.ToString() ); }
                     //CPUSetup Akkus
@@ -257,7 +257,7 @@ namespace Siemens.Simit.SimitESConvertXMLHandler
                     //CPUSetup CPULocalDesignation
                     if ( key.Equals( "CPULocalDesignation" ) && xobi.GetAttribute( key , out tempS ) ) { AddValue( "StartUp" , "CPULocalDesignation" , tempS ); }
                     //CPUSetup WaitForTimeSlice
-                    if ( key.Equals( "WaitForTimeSlice" ) && xobi.GetAttribute( key , out tempB ) ) { AddValue( "StartUp" , "WaitForTimeSlice" , ( tempB==true ? "1" : "0" ) ); }
+                    if ( key.Equals( "WaitForTimeSlice" ) && xobi.GetAttribute( key , out tempB ) ) { AddValue( "StartUp" , "WaitForTimeSlice" , ( tempB ? "1" : "0" ) ); }
                     //CPUSetup ManualStartupType --Neustartoption
                     if ( key.Equals( "ManualStartupType" ) && xobi.GetAttribute( key , out temp ) )
                     {

@@ -273,9 +273,9 @@ namespace Siemens.Simit.SimitESConvertXMLHandler
                 //Set "[IPC-SYNC] NAMESPACE_STRING"
                 softIni.AddValue("IPC-SYNC", "NAMESPACE_STRING", ns);
                 //Set "[IPC-SYNC] NAMESPACE_HASH"
-                softIni.AddValue("IPC-SYNC", "NAMESPACE_HASH", nsHash == null ? "" : nsHash);
+                softIni.AddValue("IPC-SYNC", "NAMESPACE_HASH", nsHash);
                 //Set "[IPC-SYNC] NAMESPACEANDID_STRING"
-                softIni.AddValue("IPC-SYNC", "NAMESPACEANDID_STRING", semName == null ? "" : semName);
+                softIni.AddValue("IPC-SYNC", "NAMESPACEANDID_STRING", semName);
                 
 
                 //Copy attributes of VC to softPLC ini
@@ -415,7 +415,6 @@ namespace Siemens.Simit.SimitESConvertXMLHandler
             else {
                 Siemens.Simit.Logging.Log.Basic.Warn("No VCConfiguration in File {0}!", fileName);
             }
-            docHandler = null;
             return retVals;
         }
 
@@ -483,7 +482,6 @@ namespace Siemens.Simit.SimitESConvertXMLHandler
             else {
                 Siemens.Simit.Logging.Log.Basic.Warn("No VCConfiguration in File {0}!", fileName);
             }
-            docHandler = null;
             return retVals;
         }
 
@@ -536,7 +534,6 @@ namespace Siemens.Simit.SimitESConvertXMLHandler
             else {
                 Siemens.Simit.Logging.Log.Basic.Warn("No VCConfiguration in File {0}", fileName);
             }
-            docHandler = null;
             return retVals;
         }
     }

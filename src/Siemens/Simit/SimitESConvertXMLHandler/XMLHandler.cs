@@ -536,7 +536,7 @@ namespace Siemens.Simit.SimitESConvertXMLHandler
                 {
                     case XmlNodeType.Text:
                         if (type.ToLower().Equals("bool"))
-                            value = reader.Value.ToLower().Equals("true") ? true : false;
+                            value = reader.Value.ToLower().Equals("true");
                         else if (type.ToLower().Equals("int"))
                             value = Int32.Parse(reader.Value);
                         else
