@@ -35,7 +35,7 @@ namespace Siemens.Simit.Logging
   /// </summary>
   public class Basic
   {
-    private string m_exePath = string.Empty;
+    private string m_logPath = string.Empty;
 
     private bool LogWriteable;
 
@@ -48,9 +48,9 @@ namespace Siemens.Simit.Logging
       try
       {
         // The path depends on the assembly location, not the current directory.
-        m_exePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\" + "HWCNExport.log"; ;
-        if (File.Exists(m_exePath)) File.Delete(m_exePath);
-        using (StreamWriter w = File.CreateText(m_exePath))
+        m_logPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\" + "HWCNExport.log";
+        if (File.Exists(m_logPath)) File.Delete(m_logPath);
+        using (StreamWriter w = File.CreateText(m_logPath))
         {
           w.WriteLine(DateTime.Now.ToString());
         }
@@ -76,7 +76,7 @@ namespace Siemens.Simit.Logging
       {
         Console.WriteLine(message);
 
-        using (StreamWriter w = File.AppendText(m_exePath))
+        using (StreamWriter w = File.AppendText(m_logPath))
         {
           w.WriteLine(message);
         }

@@ -83,19 +83,19 @@ namespace Siemens.Simit.SimitESConvertXMLHandler
             softini = new IniHandler("dummy1");
             if (defPath != null)
             {
-                IniHandler tmp = new IniHandler(defPath);
-                tmp.ReadINI();
+                IniHandler defaultIni = new IniHandler(defPath);
+                defaultIni.ReadINI();
                 
-                if (tmp.sections == null)
-                    tmp.sections = new Dictionary<string, Dictionary<string, string>>();
+                if (defaultIni.sections == null)
+                    defaultIni.sections = new Dictionary<string, Dictionary<string, string>>();
                 
-                foreach (string section in tmp.sections.Keys) {
-                    foreach (string key in tmp.sections[section].Keys)
+                foreach (string section in defaultIni.sections.Keys) {
+                    foreach (string key in defaultIni.sections[section].Keys)
                     {
                         if (section.Equals("Settings") && key.Equals("AG-Typ"))
-                            softnetini.AddValue(section, key, tmp.sections[section][key]);
+                            softnetini.AddValue(section, key, defaultIni.sections[section][key]);
                         else
-                            softini.AddValue(section, key, tmp.sections[section][key]);
+                            softini.AddValue(section, key, defaultIni.sections[section][key]);
                     }
                 }
             }
@@ -104,19 +104,19 @@ namespace Siemens.Simit.SimitESConvertXMLHandler
 
             if (iniPath != null)
             {
-                IniHandler tmp = new IniHandler(iniPath);
-                tmp.ReadINI();
-                if (tmp.sections == null)
-                    tmp.sections = new Dictionary<string, Dictionary<string, string>>();
+                IniHandler cpuIni = new IniHandler(iniPath);
+                cpuIni.ReadINI();
+                if (cpuIni.sections == null)
+                    cpuIni.sections = new Dictionary<string, Dictionary<string, string>>();
 
-                foreach (string section in tmp.sections.Keys)
+                foreach (string section in cpuIni.sections.Keys)
                 {
-                    foreach (string key in tmp.sections[section].Keys)
+                    foreach (string key in cpuIni.sections[section].Keys)
                     {
                         if (section.Equals("Settings") && key.Equals("AG-Typ"))
-                            softnetini.AddValue(section, key, tmp.sections[section][key]);
+                            softnetini.AddValue(section, key, cpuIni.sections[section][key]);
                         else
-                            softini.AddValue(section, key, tmp.sections[section][key]);
+                            softini.AddValue(section, key, cpuIni.sections[section][key]);
                     }
                 }
             }

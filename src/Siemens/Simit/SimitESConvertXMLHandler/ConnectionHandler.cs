@@ -989,16 +989,16 @@ namespace Siemens.Simit.SimitESConvertXMLHandler
                                     {
                                         if (module.Type.Equals("HWModule"))
                                         {
-                                            foreach (XMLObject fromnetwork in module.Objects)
+                                            foreach (XMLObject connection in module.Objects)
                                             {
-                                                if (fromnetwork.Type.Equals("HWConnection"))
+                                                if (connection.Type.Equals("HWConnection"))
                                                 {
                                                     string localAddress = "";
                                                     string remoteAddress = "";
                                                     string type = "";
-                                                    if (!fromnetwork.GetAttribute("Type", out type) || !type.Equals("S7H"))
+                                                    if (!connection.GetAttribute("Type", out type) || !type.Equals("S7H"))
                                                     {
-                                                        if (fromnetwork.GetAttribute("RemoteAddress", out remoteAddress))
+                                                        if (connection.GetAttribute("RemoteAddress", out remoteAddress))
                                                         {
                                                             foreach (NetworkPort port in localPorts)
                                                             {
@@ -1016,7 +1016,7 @@ namespace Siemens.Simit.SimitESConvertXMLHandler
                                                             }
                                                             if (!localAddress.Equals(""))
                                                             {
-                                                                fromnetwork.AddAttribute("LocalAddress", localAddress);
+                                                                connection.AddAttribute("LocalAddress", localAddress);
                                                             }
                                                         }
                                                     }
@@ -1027,16 +1027,16 @@ namespace Siemens.Simit.SimitESConvertXMLHandler
                                             {
                                                 if (submodule.Type.Equals("HWSubModule"))
                                                 {
-                                                    foreach (XMLObject fromnetwork in submodule.Objects)
+                                                    foreach (XMLObject connection in submodule.Objects)
                                                     {
-                                                        if (fromnetwork.Type.Equals("HWConnection"))
+                                                        if (connection.Type.Equals("HWConnection"))
                                                         {
                                                             string localAddress = "";
                                                             string remoteAddress = "";
                                                             string type = "";
-                                                            if (!fromnetwork.GetAttribute("Type", out type) || !type.Equals("S7H"))
+                                                            if (!connection.GetAttribute("Type", out type) || !type.Equals("S7H"))
                                                             {
-                                                                if (fromnetwork.GetAttribute("RemoteAddress", out remoteAddress))
+                                                                if (connection.GetAttribute("RemoteAddress", out remoteAddress))
                                                                 {
                                                                     foreach (NetworkPort port in localPorts)
                                                                     {
@@ -1053,7 +1053,7 @@ namespace Siemens.Simit.SimitESConvertXMLHandler
                                                                         }
                                                                     }
                                                                     if (!localAddress.Equals(""))
-                                                                        fromnetwork.AddAttribute("LocalAddress", localAddress);
+                                                                        connection.AddAttribute("LocalAddress", localAddress);
                                                                 }
                                                             }
                                                         }
@@ -1096,15 +1096,15 @@ namespace Siemens.Simit.SimitESConvertXMLHandler
                                     {
                                         if (module.Type.Equals("HWModule"))
                                         {
-                                            foreach (XMLObject network in module.Objects)
+                                            foreach (XMLObject connection in module.Objects)
                                             {
-                                                if (network.Type.Equals("HWConnection"))
+                                                if (connection.Type.Equals("HWConnection"))
                                                 {
                                                     string remoteAddress = "";
                                                     int id = 0;
 
-                                                    network.GetAttribute("ID", out id);
-                                                    if (network.GetAttribute("RemoteAddress", out remoteAddress))
+                                                    connection.GetAttribute("ID", out id);
+                                                    if (connection.GetAttribute("RemoteAddress", out remoteAddress))
                                                     {
                                                         foreach (NetworkPort port in localPorts)
                                                         {
@@ -1141,14 +1141,14 @@ namespace Siemens.Simit.SimitESConvertXMLHandler
                                             {
                                                 if (submodule.Type.Equals("HWSubModule"))
                                                 {
-                                                    foreach (XMLObject network in submodule.Objects)
+                                                    foreach (XMLObject connection in submodule.Objects)
                                                     {
-                                                        if (network.Type.Equals("HWConnection"))
+                                                        if (connection.Type.Equals("HWConnection"))
                                                         {
                                                             string remoteAddress = "";
                                                             int id = 0;
-                                                            network.GetAttribute("ID", out id);
-                                                            if (network.GetAttribute("RemoteAddress", out remoteAddress))
+                                                            connection.GetAttribute("ID", out id);
+                                                            if (connection.GetAttribute("RemoteAddress", out remoteAddress))
                                                             {
                                                                 foreach (NetworkPort port in localPorts)
                                                                 {
@@ -1328,23 +1328,23 @@ namespace Siemens.Simit.SimitESConvertXMLHandler
                                     {
                                         if (module.Type.Equals("HWModule"))
                                         {
-                                            foreach (XMLObject network in module.Objects)
+                                            foreach (XMLObject connection in module.Objects)
                                             {
-                                                if (network.Type.Equals("HWConnection"))
+                                                if (connection.Type.Equals("HWConnection"))
                                                 {
                                                     int id = 0;
-                                                    if (network.GetAttribute("ID", out id))
+                                                    if (connection.GetAttribute("ID", out id))
                                                     {
                                                         if (connectionLocalAddress.ContainsKey(id))
                                                         {
                                                             // Overwrites any LocalAddress already set, including
                                                             // one filled in by FillLocalAddresses, if that ran
                                                             // earlier.
-                                                            network.AddAttribute("LocalAddress", connectionLocalAddress[id]);
+                                                            connection.AddAttribute("LocalAddress", connectionLocalAddress[id]);
                                                         }
                                                         if (fastConnection.ContainsKey(id))
                                                         {
-                                                            network.AddAttribute("Fast Connection", "fast");
+                                                            connection.AddAttribute("Fast Connection", "fast");
                                                         }
                                                     }
                                                 }
@@ -1355,20 +1355,20 @@ namespace Siemens.Simit.SimitESConvertXMLHandler
                                             {
                                                 if (submodule.Type.Equals("HWSubModule"))
                                                 {
-                                                    foreach (XMLObject network in submodule.Objects)
+                                                    foreach (XMLObject connection in submodule.Objects)
                                                     {
-                                                        if (network.Type.Equals("HWConnection"))
+                                                        if (connection.Type.Equals("HWConnection"))
                                                         {
                                                             int id = 0;
-                                                            if (network.GetAttribute("ID", out id))
+                                                            if (connection.GetAttribute("ID", out id))
                                                             {
                                                                 if (connectionLocalAddress.ContainsKey(id))
                                                                 {
-                                                                    network.AddAttribute("LocalAddress", connectionLocalAddress[id]);
+                                                                    connection.AddAttribute("LocalAddress", connectionLocalAddress[id]);
                                                                 }
                                                                 if (fastConnection.ContainsKey(id))
                                                                 {
-                                                                    network.AddAttribute("Fast Connection", "fast");
+                                                                    connection.AddAttribute("Fast Connection", "fast");
                                                                 }
                                                             }
                                                         }
