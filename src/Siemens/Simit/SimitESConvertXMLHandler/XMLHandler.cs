@@ -458,14 +458,14 @@ namespace Siemens.Simit.SimitESConvertXMLHandler
         /// </summary>
         public bool AddAttribute(String name, Object value)
         {
-            bool re = true;
+            bool isNew = true;
             if (attribute.Keys.Contains(name))
             {
                 attribute.Remove(name);
-                re = false;
+                isNew = false;
             }
             attribute.Add(name, new XMLAttribute(name, value));
-            return re;
+            return isNew;
         }
 
         public bool AddObject(XMLObject xobi)
